@@ -1,3 +1,6 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 
 namespace Lib.WPF.Controls.OpenFilePreview
@@ -5,6 +8,78 @@ namespace Lib.WPF.Controls.OpenFilePreview
     internal interface IFreeImage
     {
         System.Drawing.Bitmap LoadImageFormFreeImage(string FileName);
+    }
+
+    /// <summary>
+    /// Loads pictures through the native FreeImage.dll, which must stand beside the program.
+    /// </summary>
+    internal class FreeImage : IFreeImage
+    {
+        private const string FreeImageDll = "FreeImage.dll";
+
+        [DllImport(FreeImageDll, EntryPoint = "FreeImage_GetFileTypeU")]
+        private static extern FREE_IMAGE_FORMAT GetFileType([MarshalAs(UnmanagedType.LPWStr)] string fileName, int size);
+
+        [DllImport(FreeImageDll, EntryPoint = "FreeImage_GetFIFFromFilenameU")]
+        private static extern FREE_IMAGE_FORMAT GetFIFFromFilename([MarshalAs(UnmanagedType.LPWStr)] string fileName);
+
+        [DllImport(FreeImageDll, EntryPoint = "FreeImage_LoadU")]
+        private static extern IntPtr Load(FREE_IMAGE_FORMAT format, [MarshalAs(UnmanagedType.LPWStr)] string fileName, int flags);
+
+        [DllImport(FreeImageDll, EntryPoint = "FreeImage_ConvertTo32Bits")]
+        private static extern IntPtr ConvertTo32Bits(IntPtr dib);
+
+        [DllImport(FreeImageDll, EntryPoint = "FreeImage_GetWidth")]
+        private static extern uint GetWidth(IntPtr dib);
+
+        [DllImport(FreeImageDll, EntryPoint = "FreeImage_GetHeight")]
+        private static extern uint GetHeight(IntPtr dib);
+
+        [DllImport(FreeImageDll, EntryPoint = "FreeImage_ConvertToRawBits")]
+        private static extern void ConvertToRawBits(IntPtr bits, IntPtr dib, int pitch, uint bpp, uint redMask, uint greenMask, uint blueMask, bool topDown);
+
+        [DllImport(FreeImageDll, EntryPoint = "FreeImage_Unload")]
+        private static extern void Unload(IntPtr dib);
+
+        /// <summary>
+        /// Finds the format by content, then by file name; an unknown format or a failed load
+        /// gives null.
+        /// </summary>
+        public Bitmap LoadImageFormFreeImage(string FileName)
+        {
+            var format = GetFileType(FileName, 0);
+            if (format == FREE_IMAGE_FORMAT.FIF_UNKNOWN)
+            {
+                format = GetFIFFromFilename(FileName);
+            }
+
+            if (format == FREE_IMAGE_FORMAT.FIF_UNKNOWN)
+            {
+                return null;
+            }
+
+            var dib = Load(format, FileName, 0);
+            var dib32 = ConvertTo32Bits(dib);
+            Unload(dib);
+            if (dib32 == IntPtr.Zero)
+            {
+                return null;
+            }
+
+            try
+            {
+                var bitmap = new Bitmap((int) GetWidth(dib32), (int) GetHeight(dib32), PixelFormat.Format32bppArgb);
+                var data = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+                // FreeImage keeps rows bottom-up in BGRA order; GDI+ wants them top-down.
+                ConvertToRawBits(data.Scan0, dib32, data.Stride, 32, 0x00FF0000, 0x0000FF00, 0x000000FF, true);
+                bitmap.UnlockBits(data);
+                return bitmap;
+            }
+            finally
+            {
+                Unload(dib32);
+            }
+        }
     }
 
     /// <summary>

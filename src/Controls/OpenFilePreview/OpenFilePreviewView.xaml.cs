@@ -92,6 +92,18 @@ namespace Lib.WPF.Controls.OpenFilePreview
             {
                 _data = (OpenFilePreviewModel) DataContext;
             }
+
+            _data.SelectedFolder = (FolderItem) e.NewValue;
+        }
+
+        private void Open_OnClick(object sender, RoutedEventArgs e)
+        {
+            _data.Open();
+        }
+
+        private void Cancel_OnClick(object sender, RoutedEventArgs e)
+        {
+            _data.Cancel();
         }
 
         private void Play_OnClick(object sender, RoutedEventArgs e)
