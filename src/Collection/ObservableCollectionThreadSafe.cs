@@ -537,7 +537,7 @@ namespace Lib.WPF.Collection
 
                 var result = new List<T>();
 
-                var end = Math.Min(start + length, Count);
+                var end = start + Math.Min(length, Count - start);
 
                 for (var i = start; i < end; i++)
                 {

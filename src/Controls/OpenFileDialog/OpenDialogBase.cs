@@ -61,7 +61,7 @@ namespace Lib.WPF.Controls.OpenFileDialog
                 ResizeMode = ResizeMode.NoResize,
                 Title = title,
                 WindowStyle = WindowStyle.None,
-                Visibility = Visibility.Visible,
+                Visibility = Visibility.Collapsed,
                 WindowState = WindowState.Normal,
             };
             // The owner must be set before CenterOwner can place the window over it.

@@ -108,9 +108,10 @@ namespace Lib.WPF.Controls.OpenFilePreview
 
         private void Play_OnClick(object sender, RoutedEventArgs e)
         {
-            // After MediaEnded the slider is rewound before playing again.
+            // After MediaEnded the media and the slider are rewound before playing again.
             if (_isEnd)
             {
+                Media.Position = TimeSpan.Zero;
                 sldProgress.Value = 0;
                 _isEnd = false;
             }
