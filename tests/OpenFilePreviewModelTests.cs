@@ -7,7 +7,7 @@ using Xunit;
 namespace Lib.WPF.Tests
 {
     /// <summary>
-    /// Drives OpenFilePreviewModel as OpenOpenFilePreviewView does, over a temp folder holding
+    /// Drives OpenFilePreviewModel as OpenFilePreviewView does, over a temp folder holding
     /// a.png, b.mp4, c.txt and a subfolder.
     /// </summary>
     public class OpenFilePreviewModelTests : IDisposable

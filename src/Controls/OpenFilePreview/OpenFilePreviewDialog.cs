@@ -10,7 +10,7 @@ namespace Lib.WPF.Controls.OpenFilePreview
     public class OpenFilePreviewDialog : OpenDialogBase
     {
         public OpenFilePreviewDialog(Window owner, string title, string filter)
-            : base(owner, title, new OpenFilePreviewModel(filter), new OpenOpenFilePreviewView())
+            : base(owner, title, new OpenFilePreviewModel(filter), new OpenFilePreviewView())
         {
         }
     }

@@ -7,7 +7,7 @@ using Lib.WPF.Controls.OpenFileDialog;
 namespace Lib.WPF.Controls.OpenFilePreview
 {
     /// <summary>
-    /// Backs OpenOpenFilePreviewView: the folder tree, the filtered files of the chosen folder and
+    /// Backs OpenFilePreviewView: the folder tree, the filtered files of the chosen folder and
     /// the chosen file. It holds no WPF type.
     /// </summary>
     internal class OpenFilePreviewModel : OpenDialogViewModelBase

@@ -7,7 +7,7 @@ using Path = System.IO.Path;
 
 namespace Lib.WPF.Controls.OpenFilePreview
 {
-    public partial class OpenOpenFilePreviewView : UserControl
+    public partial class OpenFilePreviewView : UserControl
     {
         /// <summary>
         /// Captured from DataContext on first Loaded or first folder selection, and cast to
@@ -17,14 +17,14 @@ namespace Lib.WPF.Controls.OpenFilePreview
         private readonly DispatcherTimer _timer;
         private bool _isEnd;
 
-        internal OpenOpenFilePreviewView()
+        internal OpenFilePreviewView()
         {
             InitializeComponent();
-            Loaded += OpenOpenFilePreviewView_Loaded;
+            Loaded += OpenFilePreviewView_Loaded;
             _timer = new DispatcherTimer();
         }
 
-        private void OpenOpenFilePreviewView_Loaded(object sender, RoutedEventArgs e)
+        private void OpenFilePreviewView_Loaded(object sender, RoutedEventArgs e)
         {
             MinWidth = 1500;
             MaxWidth = SystemParameters.PrimaryScreenWidth;
