@@ -7,7 +7,7 @@ namespace Lib.WPF.Controls.OpenFilePreview
 {
     internal interface IFreeImage
     {
-        System.Drawing.Bitmap LoadImageFormFreeImage(string FileName);
+        Bitmap LoadImageFromFreeImage(string fileName);
     }
 
     /// <summary>
@@ -45,12 +45,12 @@ namespace Lib.WPF.Controls.OpenFilePreview
         /// Finds the format by content, then by file name; an unknown format or a failed load
         /// gives null.
         /// </summary>
-        public Bitmap LoadImageFormFreeImage(string FileName)
+        public Bitmap LoadImageFromFreeImage(string fileName)
         {
-            var format = GetFileType(FileName, 0);
+            var format = GetFileType(fileName, 0);
             if (format == FREE_IMAGE_FORMAT.FIF_UNKNOWN)
             {
-                format = GetFIFFromFilename(FileName);
+                format = GetFIFFromFilename(fileName);
             }
 
             if (format == FREE_IMAGE_FORMAT.FIF_UNKNOWN)
@@ -58,7 +58,7 @@ namespace Lib.WPF.Controls.OpenFilePreview
                 return null;
             }
 
-            var dib = Load(format, FileName, 0);
+            var dib = Load(format, fileName, 0);
             var dib32 = ConvertTo32Bits(dib);
             Unload(dib);
             if (dib32 == IntPtr.Zero)
