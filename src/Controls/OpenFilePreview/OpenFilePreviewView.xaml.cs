@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 using System.Windows.Threading;
 using Path = System.IO.Path;
 
@@ -75,9 +74,7 @@ namespace Lib.WPF.Controls.OpenFilePreview
                 {
                     Media.Visibility = Visibility.Collapsed;
                     image.Visibility = Visibility.Visible;
-                    var imgSource = ImageHelper.ChangeBitmapToImageSource(ImageHelper.FreeImageToBitmap(_data.SelectedFile.Path));
-                    ImageSource d = imgSource;
-                    image.Source = d;
+                    image.Source = ImageHelper.ChangeBitmapToImageSource(ImageHelper.FreeImageToBitmap(_data.SelectedFile.Path));
                 }
             }
             catch (Exception)
