@@ -143,7 +143,7 @@ namespace Lib.WPF.Collection
                                 }
                                 catch (Exception ex)
                                 {
-                                    Logger.Error("ObservableCollectionThreadSafe.log", $"[ObservableCollectionThreadSafe]OnCollectionChanged error.", ex);
+                                    Logger.Error("ObservableCollectionThreadSafe.log", "[ObservableCollectionThreadSafe]OnCollectionChanged error.", ex);
                                 }
                                 
                             }, DispatcherPriority.DataBind);
@@ -156,7 +156,7 @@ namespace Lib.WPF.Collection
                 }
                 catch (Exception ex)
                 {
-                    Logger.Error("ObservableCollectionThreadSafe.log", $"[ObservableCollectionThreadSafe]OnCollectionChanged error.", ex);
+                    Logger.Error("ObservableCollectionThreadSafe.log", "[ObservableCollectionThreadSafe]OnCollectionChanged error.", ex);
                 }
             }
         }
@@ -550,7 +550,6 @@ namespace Lib.WPF.Collection
 
         public void RemoveRange(int start, int length)
         {
-            int end;
             lock (_obj)
             {
                 if (start < 0 || start > Count)
@@ -565,7 +564,7 @@ namespace Lib.WPF.Collection
 
                 // Clips to the list end: with Count 5, start 3 and length 10, end is 5 and items 4
                 // and 3 are removed.
-                end = start + Math.Min(length, Count - start);
+                var end = start + Math.Min(length, Count - start);
 
                 RunBatch(() =>
                 {
